@@ -2,9 +2,9 @@ using AlgoFoundation;
 using AlgoPhy;
 using AlgoBase;
 using AlgoSerialDesignTalnorioPic24F;
-using AlbeRo.Logger;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Logger;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
 
 using System.Collections;
@@ -314,7 +314,7 @@ namespace AlgoLantebexPic24F
 
         bool _enabled;
         private AlgoPic24FParameters _params;
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
         public AlgoPic24FChipErase(AlgoPhy.VhdlMB3_V03Api api, AlgoPic24FParameters parameters)
         {
@@ -403,7 +403,7 @@ namespace AlgoLantebexPic24F
         readonly AlgoPhy.VhdlMB3_V03Api _api;
         bool _enabled;
         private AlgoPic24FParameters _params;
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
         public AlgoPic24FEnterEnhancedIcsp(AlgoPhy.VhdlMB3_V03Api api, AlgoPic24FParameters parameters)
         {
@@ -796,7 +796,7 @@ namespace AlgoLantebexPic24F
     {
         private AlgoPic24FParameters _parameters;
         readonly AlgoPhy.VhdlMB3_V03Api _api;
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
 
         /// <summary>
@@ -903,7 +903,7 @@ namespace AlgoLantebexPic24F
 
         bool _enabled;
         private AlgoPic24FParameters _params;
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
         public byte[] buffer;
 
         public enum ExecCode

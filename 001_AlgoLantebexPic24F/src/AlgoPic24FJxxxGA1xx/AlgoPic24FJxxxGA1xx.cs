@@ -123,7 +123,7 @@ namespace AlgoLantebexPic24F.AlgoPic24FJxxxGA1xx
       {
         AlgoRef = this,
         DutId = DutId,
-        AlgoSerialDesignPic24F = new AlgoSerialDesignPic24F(FpgaApiMb3V03, AlgoSerialDesignPic24F.ByteCodeSelection.Bermuda),
+        AlgoSerialDesignPic24F = new AlgoSerialDesignPic24F(FpgaApiMb3V03, AlgoSerialDesignPic24F.ByteCodeSelection.VitisSerialDesignPic24FJGA1),
         ChipId = ChipId,
         ApplicationIdAddress = 0x8007E8,
         ExecCodeApplicationId = ExecCodeApplicationId,
