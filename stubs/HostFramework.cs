@@ -108,6 +108,11 @@ namespace AlgoPhy
     {
         uint MBReadMemory(uint address, bool extra);
         void MBWriteMemory(uint data, uint address, bool extra);
+
+        /// <summary>
+        /// Loads a program into the embedded processor; a non-empty one starts it.
+        /// </summary>
+        void LoadProgram(byte[] byteCode);
     }
 }
 

@@ -185,13 +185,13 @@ namespace AlgoLantebexPic24F
             for(int i= 0; i < 10; i++)
             {
                 value = _api.MBReadMemory(0x0, false);
-                if(value == 0x12000A6A)
+                if(value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
                 {
                     break;
                 }
             }
 
-            if(value != 0x12000A6A)
+            if(value != AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
             {
                 throw new ViperException(ErrorCodes.CommunicationsError, "MicroBlaze - ByteCode did not start up");
             }
@@ -204,13 +204,13 @@ namespace AlgoLantebexPic24F
             {
                 value = _api.MBReadMemory(0x0, false);
 
-                if(value == 0x670900D5)
+                if(value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
                 {
                     break;
                 }
             }
 
-            if(value != 0x670900D5)
+            if(value != AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
             {
                 throw new ViperException(ErrorCodes.CommunicationsError, "MicroBlaze - ByteCode did not react to initial handshake");
             }
@@ -478,13 +478,13 @@ namespace AlgoLantebexPic24F
             {
                 value = _api.MBReadMemory(0x0, false);
                 Logger.Info($"Serial --- Check if ByteCode is running 1st HS: 0x{value:X8}");
-                if (value == 0x12000A6A)
+                if (value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
                 {
                     break;
                 }
             }
 
-            if (value != 0x12000A6A)
+            if (value != AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
             {
                 throw new ViperException(ErrorCodes.CommunicationsError, "MicroBlaze - ByteCode did not start up");
             }
@@ -497,13 +497,13 @@ namespace AlgoLantebexPic24F
             {
                 value = _api.MBReadMemory(0x0, false);
                 Logger.Info($"Serial --- Check if ByteCode is running 2nd HS: 0x{value:X8}");
-                if (value == 0x670900D5)
+                if (value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
                 {
                     break;
                 }
             }
 
-            if (value != 0x670900D5)
+            if (value != AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
             {
                 throw new ViperException(ErrorCodes.CommunicationsError, "MicroBlaze - ByteCode did not react to initial handshake");
             }

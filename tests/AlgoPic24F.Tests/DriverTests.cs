@@ -15,7 +15,7 @@ namespace AlgoPic24F.Tests
 {
     public class DriverTests
     {
-        private const int FlashBytes = 688 * 256;
+        internal const int FlashBytes = 688 * 256;
 
         private static AlgoPic24FJxxxGA1xx NewDriver()
         {
@@ -25,7 +25,7 @@ namespace AlgoPic24F.Tests
         }
 
         /// <summary>A full-flash image, all zero but for the three config words (word 1 highest).</summary>
-        private static byte[] ImageWithConfigWords(uint word1, uint word2, uint word3)
+        internal static byte[] ImageWithConfigWords(uint word1, uint word2, uint word3)
         {
             var image = new byte[FlashBytes];
             BitConverter.GetBytes(word3).CopyTo(image, FlashBytes - 12);
@@ -74,8 +74,8 @@ namespace AlgoPic24F.Tests
             Assert.Equal(ErrorCodes.InvalidDriver, error.ErrorCode);
         }
 
-        [Fact]
-        public void JobChecksumSkipsEveryFourthByteAndMasksConfigWordsInReverse()
+        /// <summary>A crafted full-flash image whose job checksum is 0x0461.</summary>
+        internal static byte[] ChecksumImage()
         {
             var image = new byte[FlashBytes];
             image[0] = 0x10;
@@ -88,8 +88,14 @@ namespace AlgoPic24F.Tests
             // Config words from the lowest: word 3 takes mask 0xE1FF, word 2 0xF7FF, word 1 0x7BDF;
             // only their two low bytes count.
             new byte[] { 0xFF, 0xFF, 0x00, 0x00, 0x00, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x00, 0x00 }.CopyTo(image, FlashBytes - 12);
+            return image;
+        }
+
+        [Fact]
+        public void JobChecksumSkipsEveryFourthByteAndMasksConfigWordsInReverse()
+        {
             var driver = NewDriver();
-            driver.MemoryRanges.Add(new MemoryRange { UserDataStream = new MemoryStream(image) });
+            driver.MemoryRanges.Add(new MemoryRange { UserDataStream = new MemoryStream(ChecksumImage()) });
 
             // 0x10 + 0x20 + (0xFF + 0xE1) + 0xF7 + (0xDF + 0x7B) = 0x461
             Assert.Equal("0461", driver.CalculateJobChecksum());
