@@ -152,9 +152,8 @@ namespace AlgoLantebexPic24F
 
         /// <summary>
         /// Loads the firmware, completes the handshake, and enters standard ICSP with IcspKey at a
-        /// fixed 10 MHz. It then returns the raw device ID read from DeviceIdStartAddress. Status
-        /// returns from SetupInterface, EnterSelectedIcspMode and ReadId are not checked, so a
-        /// failed read returns whatever ReadId left in the out value.
+        /// fixed 10 MHz. It then returns the raw device ID read from DeviceIdStartAddress, or 0
+        /// when SetupInterface, EnterSelectedIcspMode or ReadId reports a failure.
         /// </summary>
         public UInt32 Pic24FContinuityCheck()
         {
@@ -163,14 +162,14 @@ namespace AlgoLantebexPic24F
 
             // Setup PIC24F Serial Design lib
 
-            _params.AlgoSerialDesignPic24F.SetupInterface(10000000, _params.DataMsbFirst);
+            bool failed = _params.AlgoSerialDesignPic24F.SetupInterface(10000000, _params.DataMsbFirst);
             // Enter ICSP Mode
-            _params.AlgoSerialDesignPic24F.EnterSelectedIcspMode(_params.IcspKey);
+            failed |= _params.AlgoSerialDesignPic24F.EnterSelectedIcspMode(_params.IcspKey);
 
             // Read out the Device Id from inside the 24F.
             UInt32 readDeviceId;
-            _params.AlgoSerialDesignPic24F.ReadId(_params.DeviceIdStartAddress, out readDeviceId);
-            return readDeviceId;
+            failed |= _params.AlgoSerialDesignPic24F.ReadId(_params.DeviceIdStartAddress, out readDeviceId);
+            return failed ? 0 : readDeviceId;
         }
 
         private void HandshakeWithMbCodeAtStartup()
@@ -356,11 +355,11 @@ namespace AlgoLantebexPic24F
         }
 
         /// <summary>
-        /// Reported as false even though this step erases the chip.
+        /// Reported as true, because this step erases the chip.
         /// </summary>
         public bool ModifiesDevice
         {
-            get { return false; }
+            get { return true; }
         }
 
         public bool RunSerial

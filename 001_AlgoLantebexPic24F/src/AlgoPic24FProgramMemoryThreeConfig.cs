@@ -100,17 +100,17 @@ namespace AlgoLantebexPic24F
                 }
             }
 
-            // This check adds an error but leaves the return value alone, so callers that look
-            // only at the result will not see it.
+            // A verify-only job cannot read a code-protected part, so this fails validation too.
             if (Convert.ToInt32(_parameters.AlgoRef.JobProcessEnum) == 1 &&
                 (ConfigWord1.GetData().Data[1] & 0x20) != 0x20)
             {
                 errors.Add(new DriverValidationError(200,
                                                      "Invalid Value in Configuration Word 1 - GPC bit cannot be set for a verify only operation (External reads are disabled)"));
+                error = true;
             }
 
             // The method returns true when a word has bits outside its mask that differ from
-            // blank.
+            // blank, or when a verify-only job meets code protection.
             return error;
         }
         #endregion
@@ -406,7 +406,7 @@ namespace AlgoLantebexPic24F
                 _parms = parameters;
                 _api = api;
                 _enabled = true;
-                // The blank pattern is FF FF FF 00, but RepeatLength reports 2.
+                // The blank pattern is FF FF FF 00: three instruction bytes and the phantom byte.
                 _buffer = new byte[4];
                 _buffer[0] = 0xFF;
                 _buffer[1] = 0xFF;
@@ -425,9 +425,9 @@ namespace AlgoLantebexPic24F
             public long SliceSize { get { return _parms.CodeMemoryPageSize; } }
 
             /// <summary>
-            /// The setter does nothing, so the length is always 2.
+            /// The setter does nothing, so the length is always the four bytes of the pattern.
             /// </summary>
-            public long RepeatLength { get => 2; set { } }
+            public long RepeatLength { get => 4; set { } }
 
             /// <summary>
             /// The setter does nothing, so the same four-byte buffer is always returned.

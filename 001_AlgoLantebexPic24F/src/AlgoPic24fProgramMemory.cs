@@ -204,7 +204,7 @@ namespace AlgoLantebexPic24F
             var response = _params.AlgoSerialDesignPic24F.StartVerifyDma((uint)(_memoryMapOffset + (slice.SliceOffset * (long)_params.CodeMemoryPageSize)), (uint)slice.Length);
             if (response.Fail)
             {
-               throw new ViperException(ErrorCodes.Erasing_Error, "Verify Memory Error - " + response.ResponseString);
+               throw new ViperException(ErrorCodes.VERIFICATION_ERROR, "Verify Memory Error - " + response.ResponseString);
             }
          }
 
@@ -342,9 +342,9 @@ namespace AlgoLantebexPic24F
          #endregion
 
          /// <summary>
-         /// The setter ignores any value, so the repeat length always stays 2.
+         /// The setter ignores any value, so the repeat length always stays the 4 bytes of the pattern.
          /// </summary>
-         public long RepeatLength { get => 2; set { } }
+         public long RepeatLength { get => 4; set { } }
 
          private readonly byte[] _buffer;
 

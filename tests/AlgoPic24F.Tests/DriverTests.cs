@@ -115,14 +115,14 @@ namespace AlgoPic24F.Tests
         }
 
         [Fact]
-        public void VerifyOnlyWithCodeProtectionAddsAnErrorButReturnsFalse()
+        public void VerifyOnlyWithCodeProtectionFailsValidation()
         {
             var driver = NewDriver();
             driver.JobProcessEnum = JobProgVerifyProcessPic24F.VerifyOnly;
 
             var errors = Validate(driver, ImageWithConfigWords(0x5FFF, 0xF7FF, 0xFFFF), out bool result);
 
-            Assert.False(result);
+            Assert.True(result);
             Assert.Contains("GPC bit", Assert.Single(errors).Message);
         }
 
