@@ -1,9 +1,8 @@
 // Stand-in for the programmer hardware: the FPGA with its embedded processor running the serial
 // design, and one PIC24F part in the socket. It is not the hardware's code. It keeps the state of
-// the processor's registers, its DRAM, the supplies and the part, and answers the driver's
+// the processor's registers, its DRAM, Vcc and the part, and answers the driver's
 // commands from that state.
 using System;
-using System.Collections.Generic;
 
 namespace AlgoPhy
 {
@@ -36,10 +35,7 @@ namespace AlgoPhy
         private byte[] _readDma = new byte[0];
         private bool _running;
 
-        private readonly Dictionary<string, bool> _pins = new Dictionary<string, bool>();
         private bool _vcc;
-        private bool _vio;
-        private bool _vpp;
 
         /// <summary>
         /// The programmer of DUT dutId with a part of device ID deviceId (0: empty socket) whose
@@ -245,21 +241,20 @@ namespace AlgoPhy
 
         public void SetPin(string pin, bool high)
         {
-            _pins[pin] = high;
             Logger.Info($"DUT{_dutId} - Pin {pin} {(high ? "high" : "low")}");
         }
 
         public void VccPowerUp(float voltage) => _vcc = Supply("Vcc", true, voltage);
 
-        public void VioPowerUp(float voltage) => _vio = Supply("Vio", true, voltage);
+        public void VioPowerUp(float voltage) => Supply("Vio", true, voltage);
 
-        public void VppPowerUp() => _vpp = Supply("Vpp", true, 0);
+        public void VppPowerUp() => Supply("Vpp", true, 0);
 
         public void VccPowerDown() => _vcc = Supply("Vcc", false, 0);
 
-        public void VppPowerDown() => _vpp = Supply("Vpp", false, 0);
+        public void VppPowerDown() => Supply("Vpp", false, 0);
 
-        public void VioPowerDown() => _vio = Supply("Vio", false, 0);
+        public void VioPowerDown() => Supply("Vio", false, 0);
 
         private bool Supply(string name, bool on, float voltage)
         {
