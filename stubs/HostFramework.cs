@@ -334,17 +334,9 @@ namespace DataIO.Viper.DriverInterface.Driver
     {
     }
 
-    public enum ViperDriverValidationReason
-    {
-    }
-
     public class DriverValidationError
     {
-        public DriverValidationError(int reason, string message) : this((ViperDriverValidationReason)reason, message)
-        {
-        }
-
-        public DriverValidationError(ViperDriverValidationReason reason, string message)
+        public DriverValidationError(int reason, string message)
         {
             Message = message;
         }

@@ -41,23 +41,23 @@ namespace AlgoLantebexPic24F
          this.ConfigWord4 = new ImageSpecialFeature(configWordMasks[3], configWordsMemoryMapOffset + 0, 4);
          // Each operation gets the same api, parameters and offset, so all of them resolve slice
          // addresses the same way.
-         _ = this.Operations.Add(new AlgoPic24FWriteProgramMemory(api, parameters, memoryMapOffset));
-         _ = this.Operations.Add(new AlgoPic24FReadProgramMemory(api, parameters, memoryMapOffset));
-         _ = this.Operations.Add(new AlgoPic24FVerifyProgramMemory(api, parameters, memoryMapOffset));
+         this.Operations.Add(new AlgoPic24FWriteProgramMemory(api, parameters, memoryMapOffset));
+         this.Operations.Add(new AlgoPic24FReadProgramMemory(api, parameters, memoryMapOffset));
+         this.Operations.Add(new AlgoPic24FVerifyProgramMemory(api, parameters, memoryMapOffset));
 
-         _ = this.BlankCheckOperation.Add(new AlgoPic24FBlankCheckProgramMemory(api, parameters, memoryMapOffset));
+         this.BlankCheckOperation.Add(new AlgoPic24FBlankCheckProgramMemory(api, parameters, memoryMapOffset));
       }
 
-      [Configurable("Configuration Word 1", (ConfigurationAccess)300, "Configuration Word 1", "TALNORIO", (ConfigurationPresentation)17)]
+      [Configurable("Configuration Word 1", ConfigurationAccess.ReadWrite, "Configuration Word 1", "TALNORIO", ConfigurationPresentation.HexString)]
       public ImageSpecialFeature ConfigWord1 { get; set; }
 
-      [Configurable("Configuration Word 2", (ConfigurationAccess)300, "Configuration Word 2", "TALNORIO", (ConfigurationPresentation)17)]
+      [Configurable("Configuration Word 2", ConfigurationAccess.ReadWrite, "Configuration Word 2", "TALNORIO", ConfigurationPresentation.HexString)]
       public ImageSpecialFeature ConfigWord2 { get; set; }
 
-      [Configurable("Configuration Word 3", (ConfigurationAccess)300, "Configuration Word 3", "TALNORIO", (ConfigurationPresentation)17)]
+      [Configurable("Configuration Word 3", ConfigurationAccess.ReadWrite, "Configuration Word 3", "TALNORIO", ConfigurationPresentation.HexString)]
       public ImageSpecialFeature ConfigWord3 { get; set; }
 
-      [Configurable("Configuration Word 4", (ConfigurationAccess)300, "Configuration Word 4", "TALNORIO", (ConfigurationPresentation)17)]
+      [Configurable("Configuration Word 4", ConfigurationAccess.ReadWrite, "Configuration Word 4", "TALNORIO", ConfigurationPresentation.HexString)]
       public ImageSpecialFeature ConfigWord4 { get; set; }
 
       /// <summary>
@@ -89,7 +89,7 @@ namespace AlgoLantebexPic24F
             {
                // The message shows the mask and the assembled value as 8 hex digits, so the user
                // can compare them bit by bit.
-               errors.Add(new DriverValidationError((ViperDriverValidationReason)200, $"Invalid value in Configuration Word {cWord + 1} - Configuration Word mask is: 0x{_parameters.ConfigWordMasks[cWord]:X8}. Current Value: 0x{value32:X8}"));
+               errors.Add(new DriverValidationError(200, $"Invalid value in Configuration Word {cWord + 1} - Configuration Word mask is: 0x{_parameters.ConfigWordMasks[cWord]:X8}. Current Value: 0x{value32:X8}"));
                badImage = true;
             }
          }
@@ -133,7 +133,7 @@ namespace AlgoLantebexPic24F
             // multiplication is done in long so it cannot overflow in int, and the result is then
             // cast to uint, which keeps only the low 32 bits. For example, slice 3 with 0x400-byte
             // pages at offset 0 gives 0xC00.
-            _ = _params.AlgoSerialDesignPic24F.StartProgramDma((uint)(_memoryMapOffset + (slice.SliceOffset * (long)_params.CodeMemoryPageSize)), (uint)slice.Length);
+            _params.AlgoSerialDesignPic24F.StartProgramDma((uint)(_memoryMapOffset + (slice.SliceOffset * _params.CodeMemoryPageSize)), (uint)slice.Length);
          }
 
          public void EndWrite(IMultiSlice slice)
@@ -141,7 +141,7 @@ namespace AlgoLantebexPic24F
             Logger.Info($"DUT{_params.DutId} - PROGRAM - Program Memory - EndWrite: Size: 0x{slice.NumberOfSlices:X8}, Offset: 0x{slice.SliceOffset:X8} - BufferSize: 0x{slice.Length:X8}");
             // The address and length must match the ones passed to StartProgramDma in BeginWrite,
             // because the wait refers to the same transfer.
-            var rsp = _params.AlgoSerialDesignPic24F.WaitForDmaOperation((uint)(_memoryMapOffset + (slice.SliceOffset * (long)_params.CodeMemoryPageSize)), (uint)slice.Length);
+            var rsp = _params.AlgoSerialDesignPic24F.WaitForDmaOperation((uint)(_memoryMapOffset + (slice.SliceOffset * _params.CodeMemoryPageSize)), (uint)slice.Length);
 
             // A failed response stops the operation with an exception carrying the hardware
             // response text.
@@ -201,7 +201,7 @@ namespace AlgoLantebexPic24F
          public void BeginWrite(IMultiSlice slice)
          {
             // A failure can already be reported when the DMA starts, before EndWrite is reached.
-            var response = _params.AlgoSerialDesignPic24F.StartVerifyDma((uint)(_memoryMapOffset + (slice.SliceOffset * (long)_params.CodeMemoryPageSize)), (uint)slice.Length);
+            var response = _params.AlgoSerialDesignPic24F.StartVerifyDma((uint)(_memoryMapOffset + (slice.SliceOffset * _params.CodeMemoryPageSize)), (uint)slice.Length);
             if (response.Fail)
             {
                throw new ViperException(ErrorCodes.VERIFICATION_ERROR, "Verify Memory Error - " + response.ResponseString);
@@ -211,7 +211,7 @@ namespace AlgoLantebexPic24F
          public void EndWrite(IMultiSlice slice)
          {
             Logger.Info($"DUT{_params.DutId} - Verify - Verify Memory - EndWrite: Size: 0x{slice.NumberOfSlices:X8}, Offset: 0x{slice.SliceOffset:X8} - BufferSize: 0x{slice.Length:X8}");
-            var response = _params.AlgoSerialDesignPic24F.WaitForDmaOperation((uint)(_memoryMapOffset + (slice.SliceOffset * (long)_params.CodeMemoryPageSize)), (uint)slice.Length);
+            var response = _params.AlgoSerialDesignPic24F.WaitForDmaOperation((uint)(_memoryMapOffset + (slice.SliceOffset * _params.CodeMemoryPageSize)), (uint)slice.Length);
             if (response.Fail)
             {
                throw new ViperException(ErrorCodes.Internal_Tool_Error, "Verify Memory Error - !!! - Response: " + response.ResponseString);
@@ -270,7 +270,7 @@ namespace AlgoLantebexPic24F
             Logger.Info($"DUT{_params.DutId}  ****  PIC24F Read  ****  - Length: 0x{dataSlice.Length:X}, NumOfSlices: 0x{dataSlice.NumberOfSlices:X}, SliceOffset: 0x{dataSlice.SliceOffset:X}");
             // The read fills dataSlice.Data in a single call, using the same address calculation
             // as write and verify. The buffer must be at least Length bytes.
-            var response = _params.AlgoSerialDesignPic24F.StartReadDma((uint)(_memoryMapOffset + (dataSlice.SliceOffset * (long)_params.CodeMemoryPageSize)), (uint)dataSlice.Length, dataSlice.Data);
+            var response = _params.AlgoSerialDesignPic24F.StartReadDma((uint)(_memoryMapOffset + (dataSlice.SliceOffset * _params.CodeMemoryPageSize)), (uint)dataSlice.Length, dataSlice.Data);
             if (response.Fail)
             {
                throw new ViperException(ErrorCodes.Read_Config_Failed, "Read Code Memory Error - Response: " + response.ResponseString);
