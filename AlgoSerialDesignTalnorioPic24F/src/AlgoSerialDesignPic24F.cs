@@ -97,10 +97,10 @@ namespace AlgoSerialDesignTalnorioPic24F
         public bool SetupInterface(UInt32 deviceSpeed, bool dataMsbFirst)
         {
             Logger.Info("Serial --- Init Interface");
-            _api.MBWriteMemory(deviceSpeed, (UInt32)MbRegisters.MB_DEVICE_SPEED_HERTZ); ;
-            _api.MBWriteMemory((UInt32)(dataMsbFirst ? 1 : 0), (UInt32)MbRegisters.MB_DATA_MSB_FIRST);
+            _api.MBWriteMemory(deviceSpeed, MbRegisters.MB_DEVICE_SPEED_HERTZ);
+            _api.MBWriteMemory((UInt32)(dataMsbFirst ? 1 : 0), MbRegisters.MB_DATA_MSB_FIRST);
 
-            _api.MBWriteMemory(MbCommands.INIT, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.INIT, MbRegisters.MB_API_COMMAND);
 
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Init Interface - Status: 0x{response:X}");
@@ -112,8 +112,8 @@ namespace AlgoSerialDesignTalnorioPic24F
         /// </summary>
         public bool EnterSelectedIcspMode(UInt32 IcspKey)
         {
-            _api.MBWriteMemory(IcspKey, (UInt32)MbRegisters.MB_DATA);
-            _api.MBWriteMemory(MbCommands.SELECT_ICSP_MODE, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(IcspKey, MbRegisters.MB_DATA);
+            _api.MBWriteMemory(MbCommands.SELECT_ICSP_MODE, MbRegisters.MB_API_COMMAND);
 
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Enter ICSP mode - Status: 0x{response:X}");
@@ -126,14 +126,14 @@ namespace AlgoSerialDesignTalnorioPic24F
         public bool ReadId(UInt32 deviceIdAddress, out UInt32 deviceId)
         {
             Logger.Info($"Reading deviceId at 0x{deviceIdAddress:X8}");
-            _api.MBWriteMemory(deviceIdAddress, (UInt32)MbRegisters.MB_ADDRESS);
-            _api.MBWriteMemory(0x01, (UInt32)MbRegisters.MB_RECOVER_FROM_RESET);
+            _api.MBWriteMemory(deviceIdAddress, MbRegisters.MB_ADDRESS);
+            _api.MBWriteMemory(0x01, MbRegisters.MB_RECOVER_FROM_RESET);
 
-            _api.MBWriteMemory(MbCommands.READ_ONE_COMMAND_WORD, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.READ_ONE_COMMAND_WORD, MbRegisters.MB_API_COMMAND);
 
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Read Device ID - Status: 0x{response:X}");
-            deviceId = _api.MBReadMemory((UInt32)MbRegisters.MB_DATA, true);
+            deviceId = _api.MBReadMemory(MbRegisters.MB_DATA, true);
             return response != 0;
         }
         /// <summary>
@@ -141,27 +141,27 @@ namespace AlgoSerialDesignTalnorioPic24F
         /// </summary>
         public bool ReadAppId(UInt32 deviceIdAddress,out UInt32 appId)
         {
-            _api.MBWriteMemory(deviceIdAddress, (UInt32)MbRegisters.MB_ADDRESS);
+            _api.MBWriteMemory(deviceIdAddress, MbRegisters.MB_ADDRESS);
 
-            _api.MBWriteMemory(MbCommands.READ_EXEC_ID_ICSP, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.READ_EXEC_ID_ICSP, MbRegisters.MB_API_COMMAND);
 
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Read Application ID - Status: 0x{response:X}, DUT: {this._api.DutId()}");
-            Logger.Info($"DUT: {this._api.DutId()} - ID: 0x{this._api.MBReadMemory((UInt32)MbRegisters.MB_DATA):X8}");
+            Logger.Info($"DUT: {this._api.DutId()} - ID: 0x{this._api.MBReadMemory(MbRegisters.MB_DATA):X8}");
 
-            appId = _api.MBReadMemory((UInt32)MbRegisters.MB_DATA);
+            appId = _api.MBReadMemory(MbRegisters.MB_DATA);
             return response != 0;
         }
         public bool EraseExecutiveCodeMemory()
         {
-            _api.MBWriteMemory(MbCommands.ERASE_EXEC_CODE, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.ERASE_EXEC_CODE, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Erase Executive Code Memory - Status: 0x{response:X}");
             return response != 0;
         }
         public bool ChipErase()
         {
-            _api.MBWriteMemory(MbCommands.CHIP_ERASE, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.CHIP_ERASE, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Erase Chip --- Status: 0x{response:X}");
             return response != 0;
@@ -170,21 +170,21 @@ namespace AlgoSerialDesignTalnorioPic24F
         public bool ProgramProgrammingExecutive()
         {
 
-            _api.MBWriteMemory(MbCommands.PROG_EXEC_CODE, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.PROG_EXEC_CODE, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Program Programming Executive -  Status: 0x{response:X}");
             return response != 0;
         }
         public bool VerifyProgrammingExecutive()
         {
-            _api.MBWriteMemory(MbCommands.VERIFY_EXEC_CODE, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.VERIFY_EXEC_CODE, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             Logger.Info($"Serial --- Verify Programming Executive - Status: 0x{response:X}");
             // A status of 1 means a mismatch was found. The address and the expected and actual
             // values stay in their registers and are logged with six hex digits.
             if(response == 0x01)
             {
-                Logger.Info($"Address: 0x{_api.MBReadMemory((UInt32)MbRegisters.MB_ADDRESS):X8} - Expected Value: 0x{_api.MBReadMemory((UInt32)MbRegisters.MB_DATA):X6}, Actual Value: 0x{_api.MBReadMemory((UInt32)MbRegisters.MB_ERROR_DATA):X6}");
+                Logger.Info($"Address: 0x{_api.MBReadMemory(MbRegisters.MB_ADDRESS):X8} - Expected Value: 0x{_api.MBReadMemory(MbRegisters.MB_DATA):X6}, Actual Value: 0x{_api.MBReadMemory(MbRegisters.MB_ERROR_DATA):X6}");
             }
             return response != 0;
 
@@ -195,14 +195,14 @@ namespace AlgoSerialDesignTalnorioPic24F
         /// </summary>
         public bool SanityCheck(out UInt32 sanityValue)
         {
-            _api.MBWriteMemory(MbCommands.SANITY_CHECK, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.SANITY_CHECK, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             if (response == 0x01)
             {
                 Logger.Info($"Sanity Check Failed - Value: {response}");
             }
-            Logger.Info($"Sanity Check value from device: 0x{_api.MBReadMemory((UInt32)MbRegisters.MB_DATA, true):X8}");
-            sanityValue = _api.MBReadMemory((UInt32)MbRegisters.MB_DATA);
+            Logger.Info($"Sanity Check value from device: 0x{_api.MBReadMemory(MbRegisters.MB_DATA, true):X8}");
+            sanityValue = _api.MBReadMemory(MbRegisters.MB_DATA);
             Logger.Info($"Sanity Value has been set to: 0x{sanityValue:X8}");
             return response != 0;
         }
@@ -212,13 +212,13 @@ namespace AlgoSerialDesignTalnorioPic24F
         /// </summary>
         public bool ReadProgExecId(out UInt32 id)
         {
-            _api.MBWriteMemory(MbCommands.VERIFY_EXEC_ID_EICSP, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.VERIFY_EXEC_ID_EICSP, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             if (response == 0x01)
             {
                 Logger.Info($"Read Programming Executive Failed - Value: {response}");
             }
-            id = _api.MBReadMemory((UInt32)MbRegisters.MB_DATA);
+            id = _api.MBReadMemory(MbRegisters.MB_DATA);
             Logger.Info($"Executive Id from device: 0x{id:X}");
             return response != 0;
         }
@@ -236,7 +236,7 @@ namespace AlgoSerialDesignTalnorioPic24F
             AlgoPhy.MbApiResponse resp = new MbApiResponse { Fail = true, ResponseString = "DMA Operation in Progress" };
             for (int i = 0; i < 1000; i++)
             {
-                response = _api.MBReadMemory((UInt32)MbRegisters.MB_STATUS_WORD);
+                response = _api.MBReadMemory(MbRegisters.MB_STATUS_WORD);
 
                 if (response == 0x00)
                 {
@@ -248,10 +248,10 @@ namespace AlgoSerialDesignTalnorioPic24F
                 {
                     // These error registers are read only when status is 1. They hold the failing
                     // address and the expected and actual values.
-                    UInt32 actual = _api.MBReadMemory((UInt32)MbRegisters.MB_ERROR_DATA);
-                    UInt32 expected = _api.MBReadMemory((UInt32)MbRegisters.MB_DATA);
-                    UInt32 addr = _api.MBReadMemory((UInt32)MbRegisters.MB_ADDRESS);
-                    resp.ResponseString = $"DMA Operation Fail - Expected:0x{expected:X8}, Actual:0x{actual:X8}, Address:0x{addr:X8}"; ;
+                    UInt32 actual = _api.MBReadMemory(MbRegisters.MB_ERROR_DATA);
+                    UInt32 expected = _api.MBReadMemory(MbRegisters.MB_DATA);
+                    UInt32 addr = _api.MBReadMemory(MbRegisters.MB_ADDRESS);
+                    resp.ResponseString = $"DMA Operation Fail - Expected:0x{expected:X8}, Actual:0x{actual:X8}, Address:0x{addr:X8}";
                     resp.Fail = true;
                     break;
                 }
@@ -281,7 +281,7 @@ namespace AlgoSerialDesignTalnorioPic24F
             UInt32 response = 1;
             for (int i = 0; i < 100; i++)
             {
-                response = _api.MBReadMemory((UInt32)MbRegisters.MB_API_COMMAND);
+                response = _api.MBReadMemory(MbRegisters.MB_API_COMMAND);
                 if (response == 0x00)
                 {
                     break;
@@ -296,7 +296,7 @@ namespace AlgoSerialDesignTalnorioPic24F
             // statements that call this treat such a value as a timeout.
             for (int i = 0; i < 10000; i++)
             {
-                response = _api.MBReadMemory((UInt32)MbRegisters.MB_STATUS_WORD);
+                response = _api.MBReadMemory(MbRegisters.MB_STATUS_WORD);
 
                 if (response == 0 || response == 1)
                 {
@@ -324,9 +324,9 @@ namespace AlgoSerialDesignTalnorioPic24F
         {
             Logger.Info($"Serial ReadFlashDma - Start Address: 0x{startAddress:X8}, Length: 0x{length:X}, Number of Packed Instructions: 0x{length / 8:X}");
             MbApiResponse resp = new MbApiResponse { Fail = true, ResponseString = "Read Flash Memory Operation in Progress" };
-            _api.MBWriteMemory(startAddress, (UInt32)MbRegisters.MB_ADDRESS);
-            _api.MBWriteMemory(length / 8, (UInt32)MbRegisters.MB_DATA);
-            _api.MBWriteMemory(MbCommands.READ_CODE_MEM_DMA, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(startAddress, MbRegisters.MB_ADDRESS);
+            _api.MBWriteMemory(length / 8, MbRegisters.MB_DATA);
+            _api.MBWriteMemory(MbCommands.READ_CODE_MEM_DMA, MbRegisters.MB_API_COMMAND);
 
             // The host DMA transfer starts after the command is issued and before the status wait,
             // so the transfer runs while completion is being polled.
@@ -361,10 +361,10 @@ namespace AlgoSerialDesignTalnorioPic24F
             MbApiResponse resp = new MbApiResponse();
             resp.Fail = true;
             resp.ResponseString = "Program Flash Memory Operation in Progress";
-            _api.MBWriteMemory(startAddress, (UInt32)MbRegisters.MB_ADDRESS);
-            _api.MBWriteMemory(length / 8, (UInt32)MbRegisters.MB_DATA);
+            _api.MBWriteMemory(startAddress, MbRegisters.MB_ADDRESS);
+            _api.MBWriteMemory(length / 8, MbRegisters.MB_DATA);
 
-            _api.MBWriteMemory(MbCommands.PROG_CODE_MEM_DMA, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.PROG_CODE_MEM_DMA, MbRegisters.MB_API_COMMAND);
             return resp;
         }
 
@@ -378,10 +378,10 @@ namespace AlgoSerialDesignTalnorioPic24F
             MbApiResponse resp = new MbApiResponse();
             resp.Fail = false;
             resp.ResponseString = "Program Flash Memory Operation in Progress";
-            _api.MBWriteMemory(startAddress, (UInt32)MbRegisters.MB_ADDRESS);
-            _api.MBWriteMemory(length / 8, (UInt32)MbRegisters.MB_DATA);
+            _api.MBWriteMemory(startAddress, MbRegisters.MB_ADDRESS);
+            _api.MBWriteMemory(length / 8, MbRegisters.MB_DATA);
 
-            _api.MBWriteMemory(MbCommands.VERIFY_CODE_MEM_DMA, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.VERIFY_CODE_MEM_DMA, MbRegisters.MB_API_COMMAND);
             return resp;
 
 
@@ -396,7 +396,7 @@ namespace AlgoSerialDesignTalnorioPic24F
         {
             Logger.Info("Running Debug Command: Read Executive Memory");
             MbApiResponse resp = new MbApiResponse { Fail = false, ResponseString = "Running Debug command" };
-            _api.MBWriteMemory(MbCommands.DEBUG_READ_EXEC, (UInt32)MbRegisters.MB_API_COMMAND);
+            _api.MBWriteMemory(MbCommands.DEBUG_READ_EXEC, MbRegisters.MB_API_COMMAND);
             UInt32 response = WaitCommandExecution();
             switch (response)
             {
