@@ -219,10 +219,10 @@ namespace AlgoLantebexPic24F
         {
             if (memoryRanges.Count > 0)
             {
-                // This sizing is discarded, because dataBuffer is reassigned to whatever ReadBytes
-                // returns. If the stream is shorter than CodeMemoryPageSize * FlashSizeInPages
-                // bytes, the copy loop below throws IndexOutOfRangeException.
-                byte[] dataBuffer = new byte[_params.CodeMemoryPageSize * _params.FlashSizeInPages];
+                // dataBuffer holds whatever ReadBytes returns. If the stream is shorter than
+                // CodeMemoryPageSize * FlashSizeInPages bytes, the copy loop below throws
+                // IndexOutOfRangeException.
+                byte[] dataBuffer;
 
                 // The stream is rewound so the whole image is read regardless of earlier reads.
                 // Disposing the BinaryReader also closes UserDataStream, so the stream cannot be
@@ -267,7 +267,7 @@ namespace AlgoLantebexPic24F
             // Config words sit at the end of the image, four bytes each. Example: 4 pages of 1024
             // bytes with 2 config words gives 4096 - 8 = 4088, so the data loop covers bytes
             // 0..4087 and the config words start at 4088.
-            uint endOfUsedMemory = _params.CodeMemoryPageSize * _params.FlashSizeInPages - numOfConfigWords * (uint)4;
+            uint endOfUsedMemory = _params.CodeMemoryPageSize * _params.FlashSizeInPages - numOfConfigWords * 4;
 
             // Every fourth byte (index 3, 7, 11, ...) is left out, so only the three low bytes of
             // each four-byte word are summed. The loop bound is unsigned, so a skipEndBytes larger

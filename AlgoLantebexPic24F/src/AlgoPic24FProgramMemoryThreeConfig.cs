@@ -44,7 +44,7 @@ namespace AlgoLantebexPic24F
         /// <param name="parameters"></param>
         /// <param name="configWordMasks"></param>
         public AlgoPic24FProgramMemoryThreeConfig(string name, long memoryMapOffset, long numberOfWriteBlocks, long minSubRangeSize, IDictionary<string, string> regionFeature, VhdlMB3_V03Api api, AlgoPic24FParameters parameters, uint[] configWordMasks)
-            : base(name, numberOfWriteBlocks, minSubRangeSize, 0, (byte)0xff, minSubRangeSize, false, memoryMapOffset, regionFeature)
+            : base(name, numberOfWriteBlocks, minSubRangeSize, 0, 0xff, minSubRangeSize, false, memoryMapOffset, regionFeature)
         {
             // This field is static, so every instance shares it. Each constructor sets it back to
             // 12 before the address below uses it.

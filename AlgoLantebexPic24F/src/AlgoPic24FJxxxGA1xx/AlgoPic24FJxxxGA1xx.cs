@@ -166,8 +166,7 @@ namespace AlgoLantebexPic24F.AlgoPic24FJxxxGA1xx
     public override string CollectDeviceInfo()
     {
       // Serializes a default FlashResource with count 1. No device values are read.
-      FlashResource? fres = new FlashResource();
-      return Newtonsoft.Json.JsonConvert.SerializeObject(new DeviceParameters<int, FlashResource>(1, (FlashResource)fres));
+      return Newtonsoft.Json.JsonConvert.SerializeObject(new DeviceParameters<int, FlashResource>(1, new FlashResource()));
     }
 
     /// <summary>
@@ -244,7 +243,7 @@ namespace AlgoLantebexPic24F.AlgoPic24FJxxxGA1xx
       var data = new byte[FlashSizeInPages * FlashPageSize];
       AlgoPic24FData.GetDataBuffer(ref data, MemoryRanges);
 
-     return AlgoPic24FData.CalculateChecksum(ref data, Convert.ToUInt32(3), Convert.ToUInt32(4));
+     return AlgoPic24FData.CalculateChecksum(ref data, 3, 4);
     }
 
     public override bool Validate(ref System.Collections.ObjectModel.Collection<DriverValidationError> errors)

@@ -64,7 +64,7 @@ namespace AlgoLantebexPic24F.AlgoPic24FJxxxGA1xx.DebugSupportFiles
       
       // The readout is aborted with 0xD1 when the debug read execution reports a failure. In that
       // case the buffer keeps its previous value.
-      if (((AlgoPic24FParameters)_params).AlgoSerialDesignPic24F.DebugReadExec().Fail)
+      if (_params.AlgoSerialDesignPic24F.DebugReadExec().Fail)
       {
         throw new ViperException(AlgoFoundation.ErrorCodes.AlgoErrorDebugOperation, "Debug Error - Unable to complete debug operation - 0xD1");
       }
