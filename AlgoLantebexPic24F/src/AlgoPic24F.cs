@@ -176,14 +176,14 @@ namespace AlgoLantebexPic24F
         {
             // This first read of address 0x10 is discarded. Only the reads of address 0 decide the
             // handshake.
-            uint value = _api.MBReadMemory(0x10, false);
+            uint value = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_DATA, false);
 
             // The firmware is polled up to 10 times for its startup signature, with no delay
             // between reads. If the signature is missing after the last read, the check below
             // throws.
             for(int i= 0; i < 10; i++)
             {
-                value = _api.MBReadMemory(0x0, false);
+                value = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_STATUS_WORD, false);
                 if(value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
                 {
                     break;
@@ -197,11 +197,11 @@ namespace AlgoLantebexPic24F
 
             // The firmware is only written to after it reports the startup signature. It must then
             // answer with the second signature, or the handshake fails.
-            _api.MBWriteMemory(0xF, 0x04, false);
+            _api.MBWriteMemory(0xF, AlgoSerialDesignPic24F.MbRegisters.MB_API_COMMAND, false);
 
             for(int i = 0; i < 10; ++i)
             {
-                value = _api.MBReadMemory(0x0, false);
+                value = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_STATUS_WORD, false);
 
                 if(value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
                 {
@@ -469,13 +469,13 @@ namespace AlgoLantebexPic24F
             Logger.Info($"Serial --- Init ByteCode Done.");
             uint value;
             // This read of address 0x10 is discarded. The polling below reads address 0 only.
-            value = _api.MBReadMemory(0x10, false);
+            value = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_DATA, false);
 
             // The firmware gets at most 10 polls, with no delay between them, to report its
             // startup signature. Each value read is logged.
             for (int i = 0; i < 10; i++)
             {
-                value = _api.MBReadMemory(0x0, false);
+                value = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_STATUS_WORD, false);
                 Logger.Info($"Serial --- Check if ByteCode is running 1st HS: 0x{value:X8}");
                 if (value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
                 {
@@ -490,11 +490,11 @@ namespace AlgoLantebexPic24F
 
             // This write is sent only once the first signature was seen. The second loop then
             // waits for the firmware's response.
-            _api.MBWriteMemory(0xF, 0x04, false);
+            _api.MBWriteMemory(0xF, AlgoSerialDesignPic24F.MbRegisters.MB_API_COMMAND, false);
 
             for (int i = 0; i < 10; ++i)
             {
-                value = _api.MBReadMemory(0x0, false);
+                value = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_STATUS_WORD, false);
                 Logger.Info($"Serial --- Check if ByteCode is running 2nd HS: 0x{value:X8}");
                 if (value == AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
                 {

@@ -101,7 +101,7 @@ namespace AlgoLantebexPic24F
             }
 
             // A verify-only job cannot read a code-protected part, so this fails validation too.
-            if (Convert.ToInt32(_parameters.AlgoRef.JobProcessEnum) == 1 &&
+            if (Convert.ToInt32(_parameters.AlgoRef.JobProcessEnum) == (int)JobProgVerifyProcessPic24F.VerifyOnly &&
                 (ConfigWord1.GetData().Data[1] & 0x20) != 0x20)
             {
                 errors.Add(new DriverValidationError(200,

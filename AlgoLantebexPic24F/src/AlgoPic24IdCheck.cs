@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using AlgoBase;
 using AlgoFoundation;
 using AlgoPhy;
+using AlgoSerialDesignTalnorioPic24F;
 using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
@@ -86,37 +87,37 @@ namespace AlgoLantebexPic24F
             // In order to ensure serial is working properly and the byte code is up and running,
             // the driver will do the hand shake with the MB code.
 
-            uint result = _api.MBReadMemory(0x10, false);
+            uint result = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_DATA, false);
 
             // After initialization, the byte code will set the result to 0x120055AA
             for (int i = 0; i < 10; i++)
             {
                 // Up to 10 reads with no delay between them. If the value never appears, the check
                 // below throws.
-                result = _api.MBReadMemory(0x0, false);
+                result = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_STATUS_WORD, false);
                 Logger.Info($"Serial --- Check if ByteCode is running 1st HS: 0x{result:X8}");
 
-                if (result == 0x120055AA)
+                if (result == AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
                 {
                     break;
                 }
             }
 
-            if (result != 0x120055AA)
+            if (result != AlgoSerialDesignPic24F.MbRegisters.HS_CODE1)
             {
                 throw new ViperException(ErrorCodes.HARDWARE_ERROR, "MicroBlaze - ByteCode did not start up");
             }
 
             // byte code branches based on address. sending ack.
-            _api.MBWriteMemory(0xF, 4, false);
+            _api.MBWriteMemory(0xF, AlgoSerialDesignPic24F.MbRegisters.MB_API_COMMAND, false);
 
             // MB byte code will write 0x6700AA55 when subroutines are done.
             for (int i = 0; i < 10; i++)
             {
-                result = _api.MBReadMemory(0x0, false);
+                result = _api.MBReadMemory(AlgoSerialDesignPic24F.MbRegisters.MB_STATUS_WORD, false);
                 Logger.Info($"Serial --- Check if ByteCode is running 2nd HS: 0x{result:X8}");
 
-                if (result == 0x6700AA55)
+                if (result == AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
                 {
                     break;
                 }
@@ -124,7 +125,7 @@ namespace AlgoLantebexPic24F
 
             // If the 10 reads run out, result still holds the last value, so this fails only when
             // no read matched.
-            if (result != 0x6700AA55)
+            if (result != AlgoSerialDesignPic24F.MbRegisters.HS_CODE2)
             {
                 throw new ViperException(ErrorCodes.HARDWARE_ERROR, "MicroBlaze - ByteCode did not react to initial handshake");
             }

@@ -182,7 +182,7 @@ namespace AlgoLantebexPic24F.AlgoPic24FJxxxGA1xx
       OperationQueue.Enqueue(new DriverOperation(DriverOperationType.StartAction, PreRegionOperations[0], null));
       // Erase happens only for Execute with ProgrammingVerify, after the ID check and before the
       // executive is loaded. VerifyOnly and Read never erase.
-      if(type == ExecutionFlowType.Execute && job==0)
+      if(type == ExecutionFlowType.Execute && job == (int)JobProgVerifyProcessPic24F.ProgrammingVerify)
         OperationQueue.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation, null));
       // Include execution of Pic24 Programming Exec
       OperationQueue.Enqueue(new DriverOperation(DriverOperationType.StartAction, PreRegionOperations[1], null));
