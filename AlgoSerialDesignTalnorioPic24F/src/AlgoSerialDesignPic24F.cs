@@ -139,9 +139,9 @@ namespace AlgoSerialDesignTalnorioPic24F
         /// <summary>
         /// The application ID is read back from MB_DATA after the command completes.
         /// </summary>
-        public bool ReadAppId(UInt32 deviceIdAddress,out UInt32 appId)
+        public bool ReadAppId(UInt32 appIdAddress,out UInt32 appId)
         {
-            _api.MBWriteMemory(deviceIdAddress, MbRegisters.MB_ADDRESS);
+            _api.MBWriteMemory(appIdAddress, MbRegisters.MB_ADDRESS);
 
             _api.MBWriteMemory(MbCommands.READ_EXEC_ID_ICSP, MbRegisters.MB_API_COMMAND);
 
